@@ -70,8 +70,10 @@ namespace dmscmnd.Tests
 			Serve(port, "eRRor:1 busy");
 			Serve(9710, "OK:2");
 			Assert.Equal("OK:2", Run("host:localhost:" + dead, "host:localhost:" + port, "host:localhost", "host:localhost:" + dead, "command:c"));
+			port = FreePort();
 			Serve(port, "Error:1 busy");
 			Assert.Equal("Error:1 busy", Run("host:localhost:" + dead, "host:localhost:" + port, "command:c"));
+			port = FreePort();
 			Serve(port, "Error:1 busy");
 			Assert.StartsWith("ERROR:301 ", Run("host:localhost:" + port, "host:localhost:" + dead, "command:c"));
 		}
