@@ -11,7 +11,7 @@ namespace dmscmnd
 	{
 		public static void Main(string[] args) 
 		{
-			string strReponse = "ERROR:300 Unknown error";
+			string strResponse = "ERROR:300 Unknown error";
 			string strURL;
 			ArrayList aHost = new ArrayList();	
 			string strCommand = "";
@@ -112,20 +112,20 @@ namespace dmscmnd
 						stream.Write(data,0,data.Length);
 
 					using (resp = (HttpWebResponse) req.GetResponse()) 
-						strReponse = (new StreamReader(resp.GetResponseStream())).ReadToEnd();
+						strResponse = (new StreamReader(resp.GetResponseStream())).ReadToEnd();
 
 					// A reply starting with "error" in any case, or an exception, moves on to the
 					// next host; the last host's reply or error is what gets printed.
-					if (strReponse.ToLowerInvariant().StartsWith("error") == false)
+					if (strResponse.ToLowerInvariant().StartsWith("error") == false)
 						break;
 				}
 				catch (Exception ex)
 				{
-					strReponse = "ERROR:301 " + ex.Message;
+					strResponse = "ERROR:301 " + ex.Message;
 				}
 			}
 
-			Console.WriteLine(strReponse);
+			Console.WriteLine(strResponse);
 		}
 	}
 }
